@@ -1,0 +1,23 @@
+/*
+ * Asset data for a readme: icon, title, a loadedLayout flag and sections holding heading, body and
+ * link text.
+ */
+using System;
+using UnityEngine;
+
+public class Readme : ScriptableObject
+{
+    public Texture2D icon;
+    public string title;
+    public Section[] sections;
+    public bool loadedLayout;
+
+    [Serializable]
+    public class Section
+    {
+        public string heading;
+        public string text;
+        public string linkText;
+        public string url;
+    }
+}
