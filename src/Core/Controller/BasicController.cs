@@ -6,6 +6,7 @@ using Regret.Core.SkillManagement;
 using Regret.Internal.Item;
 using UnityEngine;
 using UnityEngine.UI;
+using Talisman = Regret.Core.EffectManagement.Talisman;
 
 namespace Regret.Core.Controller
 {

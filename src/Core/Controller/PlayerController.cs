@@ -4,7 +4,6 @@ using Regret.Core.ItemManagement;
 using Regret.Core.Store;
 using Regret.Internal.Item;
 using Regret.Internal.UI;
-using Regret.Internal.UI.Controller;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;

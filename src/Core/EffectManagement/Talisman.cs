@@ -39,6 +39,7 @@ namespace Regret.Core.EffectManagement
             Initiative,
             Passive,
             Conditional,
+            Poison,
         }
 
 

@@ -52,7 +52,7 @@ namespace Regret.Internal.Item
         public void UpdateData(DataTable data, DataTable builtinData,
                                Regret.Core.EffectManagement.Talisman.CallTime callTime)
         {
-            if (callTime == Regret.Core.EffectManagement.Talisman.CallTime.Passive)
+            if (callTime == Regret.Core.EffectManagement.Talisman.CallTime.Normal)
             {
                 data.Rows[0]["Attack"] = (float)data.Rows[0]["Attack"] + attack;
             }
@@ -63,14 +63,14 @@ namespace Regret.Internal.Item
             tmp.Rows.Add();
             foreach (var slot in slots)
             {
-                if (slot.talisman && slot.talisman.talisman.usage != Regret.Core.EffectManagement.Talisman.CallUsage.Poison)
+                if (slot.talisman && slot.talisman.talisman.usage != Regret.Core.EffectManagement.Talisman.Usage.Poison)
                 {
                     slot.talisman.talisman.UpdateData(data, builtinData, tmp, callTime);
                 }
             }
 
             // Each access recomputes the key and repeats the manifest lookup.
-            if (InterferedTalisman && InterferedTalisman.usage != Regret.Core.EffectManagement.Talisman.CallUsage.Poison)
+            if (InterferedTalisman && InterferedTalisman.usage != Regret.Core.EffectManagement.Talisman.Usage.Poison)
             {
                 InterferedTalisman.UpdateData(data, builtinData, tmp, callTime);
             }
