@@ -1,6 +1,9 @@
 using System;
+using System.Threading;
 using Example;
 using Regret.Core.Data;
+using Regret.Core.ItemManagement;
+using Regret.Internal.Item;
 using UnityEngine;
 
 // One world: the tests run one after another.
@@ -9,9 +12,20 @@ using UnityEngine;
 namespace Tests
 {
     // Builds the example's scene for each test and plays it as a player would, line by line.
-    public abstract class Play
+    public abstract class Play : IDisposable
     {
+        // The tests themselves run on pool threads; the awaited work needs free ones at once, as in the game.
+        static Play() => ThreadPool.SetMinThreads(8, 8);
+
         protected Play() => Game.Build();
+
+        // Lets awaited work come back before the next test clears the world: work that waits for an update
+        // loop that never comes again would hold a pool thread for good.
+        public void Dispose()
+        {
+            for (var i = 0; i < 10; i++)
+                Game.Frame();
+        }
 
         protected static void Run(params string[] lines)
         {
@@ -38,6 +52,16 @@ namespace Tests
         protected static float Health(string name) => Health(Of<CharacterData>(name));
 
         protected static float Health(CharacterData data) => (float)data.persistentData.Rows[0]["Health"];
+
+        // A fresh copy of the manifest's sword, in the player's hand.
+        protected static Weapon Equip()
+        {
+            var inventory = Of<Inventory>("Player");
+            inventory.GetItem(1);
+            var sword = (Weapon)inventory.items[^1];
+            inventory.PutInHand(sword);
+            return sword;
+        }
 
         protected static float Heading(string name) => GameObject.Find(name).transform.rotation.eulerAngles.y;
     }
