@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using Regret.Core.Data;
+using Regret.Core.EffectManagement;
+using Regret.Core.ItemManagement;
+using Regret.Internal.Item;
+using UnityEngine;
+using Xunit;
+using static Regret.Core.EffectManagement.Talisman.CallTime;
+using static Regret.Core.EffectManagement.Talisman.EffectiveTarget;
+using static Regret.Core.EffectManagement.Talisman.Usage;
+using Talisman = Regret.Core.EffectManagement.Talisman;
+using TalismanItem = Regret.Internal.Item.Talisman;
+
+namespace Tests
+{
+    public class TalismanTests : Play
+    {
+        // Assignment and precomputed value are written "Name = expression".
+        static Talisman Effect(uint id, Talisman.Usage usage, Talisman.CallTime callTime, Talisman.EffectiveTarget target,
+                               string assignment, string precomputed = null)
+        {
+            var t = ScriptableObject.CreateInstance<Talisman>();
+            (t.id, t.usage, t.callTime, t.effectiveTarget) = (id, usage, callTime, target);
+            var a = assignment.Split(" = ");
+            t.assignments[0] = new Talisman.Assignment { targetAttribute = a[0], expression = a[1] };
+            if (precomputed?.Split(" = ") is { } p)
+                t.precomputedExpressions[0] = new Talisman.ComputeExpression { name = p[0], expression = p[1] };
+            return t;
+        }
+
+        static Weapon.Slot[] Slots(params Talisman[] talismans) => talismans.Select(t =>
+        {
+            var item = new GameObject().AddComponent<TalismanItem>();
+            item.talisman = t;
+            return new Weapon.Slot { talisman = item };
+        }).ToArray();
+
+        [Fact]
+        public void The_interfered_talisman_is_keyed_by_the_slots_in_order()
+        {
+            var sword = (Weapon)ItemManifest.instance.Get(1);
+            Assert.Equal(232u, sword.InterferedTalisman.id);
+            TalismanManifest.instance.talismans.Add(Effect(672, Passive, Normal, Self, "Energy = Energy"));
+            Array.Reverse(sword.slots);
+            Assert.Equal(672u, sword.InterferedTalisman.id);
+        }
+
+        [Fact]
+        public void Talismans_apply_by_usage_and_call_time_and_poison_ones_never()
+        {
+            var slotted = Effect(10, Passive, BeforeAttack, Self, "Energy = Energy + 1");
+            // The key of one slot holding talisman 10 at angle 0 is 10 * 31 % 1000.
+            var interfered = Effect(310, Initiative, Normal, Self, "Defense = Defense + 1");
+            TalismanManifest.instance.talismans.Add(interfered);
+            var weapon = new GameObject().AddComponent<Weapon>();
+            (weapon.attack, weapon.slots) = (20, Slots(slotted));
+            var player = Of<CharacterData>("Player");
+
+            (float attack, float energy, float defense) Pass(Talisman.Usage usage, string condition = null)
+            {
+                (slotted.usage, slotted.conditionExpression) = (usage, condition);
+                var data = player.frameData.Copy();
+                foreach (Talisman.CallTime time in Enum.GetValues(typeof(Talisman.CallTime)))
+                    weapon.UpdateData(data, player.builtinData, time);
+                return ((float)data.Rows[0]["Attack"], (float)data.Rows[0]["Energy"], (float)data.Rows[0]["Defense"]);
+            }
+
+            Assert.Equal((30f, 105f, 15f), Pass(Initiative));
+            Assert.Equal(101f, Pass(Passive).energy);
+            Assert.Equal(101f, Pass(Conditional, "Attack > 20").energy);
+            Assert.Equal(100f, Pass(Conditional, "Attack > 30").energy);
+            Assert.Equal(100f, Pass(Poison).energy);
+            interfered.usage = Poison;
+            Assert.Equal(10f, Pass(Passive).defense);
+        }
+
+        [Fact]
+        public void Enemy_talismans_reach_the_target_when_attacking_and_the_attacker_when_attacked()
+        {
+            Equip().slots = Slots(
+                Effect(10, Passive, AfterAttack, Enemies, "Health = Health - Cut", "Cut = Attack * 0.5"),
+                Effect(11, Passive, BeforeBeingAttacked, Enemies, "Health = Health - Thorn", "Thorn = Defense * 0.3"),
+                Effect(12, Passive, AfterBeingAttacked, Self, "Health = Health + 50"));
+            var enemy = Of<CharacterData>("Enemy");
+            enemy.persistentData.Rows[0]["Defense"] = 1000f;
+            Run("wait 2", "OnAttack 1");
+            Assert.True(Until(() => Health(enemy) < 100));
+            // Cut comes from the player's Attack (10 and the sword's 20), beside the least damage of 1.
+            Assert.Equal(84, Health(enemy), 3);
+
+            Run("OnAttack 0");
+            enemy.ResolveTarget("Player");
+            enemy.WeaponAttack();
+            Assert.True(Until(() => Health(enemy) < 84));
+            // Thorn comes from the player's Defense of 10; the player's own talisman heals it.
+            Assert.Equal(81, Health(enemy), 3);
+            Assert.InRange(Health("Player"), 149, 150);
+        }
+    }
+}
