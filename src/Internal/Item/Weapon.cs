@@ -106,8 +106,8 @@ namespace Regret.Internal.Item
             {
                 tmp.Add(new Slot()
                     {
-                        talisman =
-                            Core.ItemManagement.ItemManifest.instance.Get(slot.Value<uint>("talisman")) as Talisman,
+                        talisman = slot.Value<uint?>("talisman") is uint id
+                            ? Core.ItemManagement.ItemManifest.instance.Get(id) as Talisman : null,
                         interactAngle = slot.Value<uint>("interactAngle")
                     });
             }
