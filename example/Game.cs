@@ -169,7 +169,8 @@ namespace Example
             Resources.Register("Player", Player());
         }
 
-        static Talisman Effect(uint id, string label, Talisman.Usage usage, Talisman.CallTime callTime, Talisman.EffectiveTarget target,
+        // A talisman asset; the precomputed value and the assignment are (name, expression).
+        public static Talisman Effect(uint id, string label, Talisman.Usage usage, Talisman.CallTime callTime, Talisman.EffectiveTarget target,
                                string condition, (string, string)? precomputed, (string, string) assignment)
         {
             var t = ScriptableObject.CreateInstance<Talisman>();

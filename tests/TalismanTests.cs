@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Example;
 using Regret.Core.Data;
 using Regret.Core.EffectManagement;
 using Regret.Core.ItemManagement;
@@ -16,19 +17,6 @@ namespace Tests
 {
     public class TalismanTests : Play
     {
-        // Assignment and precomputed value are written "Name = expression".
-        static Talisman Effect(uint id, Talisman.Usage usage, Talisman.CallTime callTime, Talisman.EffectiveTarget target,
-                               string assignment, string precomputed = null)
-        {
-            var t = ScriptableObject.CreateInstance<Talisman>();
-            (t.id, t.usage, t.callTime, t.effectiveTarget) = (id, usage, callTime, target);
-            var a = assignment.Split(" = ");
-            t.assignments[0] = new Talisman.Assignment { targetAttribute = a[0], expression = a[1] };
-            if (precomputed?.Split(" = ") is { } p)
-                t.precomputedExpressions[0] = new Talisman.ComputeExpression { name = p[0], expression = p[1] };
-            return t;
-        }
-
         static Weapon.Slot[] Slots(params Talisman[] talismans) => talismans.Select(t =>
         {
             var item = new GameObject().AddComponent<TalismanItem>();
@@ -41,7 +29,7 @@ namespace Tests
         {
             var sword = (Weapon)ItemManifest.instance.Get(1);
             Assert.Equal(232u, sword.InterferedTalisman.id);
-            TalismanManifest.instance.talismans.Add(Effect(672, Passive, Normal, Self, "Energy = Energy"));
+            TalismanManifest.instance.talismans.Add(Game.Effect(672, null, Passive, Normal, Self, null, null, ("Energy", "Energy")));
             Array.Reverse(sword.slots);
             Assert.Equal(672u, sword.InterferedTalisman.id);
         }
@@ -49,9 +37,9 @@ namespace Tests
         [Fact]
         public void Talismans_apply_by_usage_and_call_time_and_poison_ones_never()
         {
-            var slotted = Effect(10, Passive, BeforeAttack, Self, "Energy = Energy + 1");
+            var slotted = Game.Effect(10, null, Passive, BeforeAttack, Self, null, null, ("Energy", "Energy + 1"));
             // The key of one slot holding talisman 10 at angle 0 is 10 * 31 % 1000.
-            var interfered = Effect(310, Initiative, Normal, Self, "Defense = Defense + 1");
+            var interfered = Game.Effect(310, null, Initiative, Normal, Self, null, null, ("Defense", "Defense + 1"));
             TalismanManifest.instance.talismans.Add(interfered);
             var weapon = new GameObject().AddComponent<Weapon>();
             (weapon.attack, weapon.slots) = (20, Slots(slotted));
@@ -79,9 +67,9 @@ namespace Tests
         public void Enemy_talismans_reach_the_target_when_attacking_and_the_attacker_when_attacked()
         {
             Equip().slots = Slots(
-                Effect(10, Passive, AfterAttack, Enemies, "Health = Health - Cut", "Cut = Attack * 0.5"),
-                Effect(11, Passive, BeforeBeingAttacked, Enemies, "Health = Health - Thorn", "Thorn = Defense * 0.3"),
-                Effect(12, Passive, AfterBeingAttacked, Self, "Health = Health + 50"));
+                Game.Effect(10, null, Passive, AfterAttack, Enemies, null, ("Cut", "Attack * 0.5"), ("Health", "Health - Cut")),
+                Game.Effect(11, null, Passive, BeforeBeingAttacked, Enemies, null, ("Thorn", "Defense * 0.3"), ("Health", "Health - Thorn")),
+                Game.Effect(12, null, Passive, AfterBeingAttacked, Self, null, null, ("Health", "Health + 50")));
             var enemy = Of<CharacterData>("Enemy");
             enemy.persistentData.Rows[0]["Defense"] = 1000f;
             Run("wait 2", "OnAttack 1");
