@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
@@ -126,6 +127,12 @@ namespace Tests
             inventory.DropItem(a);
             Assert.Null(inventory.HandItem);
             Assert.Null(a.transform.parent);
+
+            // With no controller listening, the hand item is still kept.
+            var bare = new GameObject().AddComponent<Inventory>();
+            bare.items = new List<Item> { c };
+            bare.PutInHand(c);
+            Assert.Same(c, bare.HandItem);
         }
     }
 }

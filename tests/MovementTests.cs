@@ -23,6 +23,7 @@ namespace Tests
             CharacterFactory.Build("Merchant");
             Game.Frame();
             Assert.Equal(0, GameObject.Find("Merchant").transform.position.magnitude, 3);
+            Assert.Equal(Quaternion.identity, GameObject.Find("Merchant").transform.rotation);
             Assert.Equal("Merchant", Of<BasicController>("Merchant").controllerName);
         }
 

@@ -23,7 +23,8 @@ namespace Tests
 
             sword.slots = null;
             var loaded = (Weapon)sword.OnDeserialize(saved);
-            Assert.Same(sword, loaded);
+            // Loaded onto a copy: the manifest's own sword keeps its slots.
+            Assert.Null(sword.slots);
             Assert.Equal((charm, 2u), (loaded.slots[0].talisman, loaded.slots[0].interactAngle));
             Assert.Null(loaded.slots[1].talisman);
         }
@@ -34,8 +35,8 @@ namespace Tests
             var charm = (TalismanItem)ItemManifest.instance.Get(3);
             var saved = Saved(charm);
             charm.talisman = null;
-            Assert.Same(charm, charm.OnDeserialize(saved));
-            Assert.Same(TalismanManifest.instance.Get(2), charm.talisman);
+            Assert.Same(TalismanManifest.instance.Get(2), ((TalismanItem)charm.OnDeserialize(saved)).talisman);
+            Assert.Null(charm.talisman);
 
             var herb = ItemManifest.instance.Get(2);
             Assert.Equal("{\"id\":2}", herb.OnSerialize().ToString(Formatting.None));

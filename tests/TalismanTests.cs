@@ -1,10 +1,12 @@
 using System;
+using System.Data;
 using System.Linq;
 using Example;
 using Regret.Core.Data;
 using Regret.Core.EffectManagement;
 using Regret.Core.ItemManagement;
 using Regret.Internal.Item;
+using Regret.Utility;
 using UnityEngine;
 using Xunit;
 using static Regret.Core.EffectManagement.Talisman.CallTime;
@@ -61,6 +63,31 @@ namespace Tests
             Assert.Equal(100f, Pass(Poison).energy);
             interfered.usage = Poison;
             Assert.Equal(10f, Pass(Passive).defense);
+
+            // An empty cell merged in leaves the target's value.
+            var data = player.frameData.Copy();
+            var empty = new DataTable("TEMP");
+            empty.Columns.Add("Energy", typeof(float));
+            empty.Rows.Add();
+            data.MergeRow(empty, 0);
+            Assert.Equal(100f, (float)data.Rows[0]["Energy"]);
+        }
+
+        [Fact]
+        public void Talismans_with_no_target_to_reach_do_nothing_and_stop_no_other()
+        {
+            var weapon = new GameObject().AddComponent<Weapon>();
+            weapon.slots = Slots(
+                Game.Effect(20, null, Initiative, Normal, Enemies, null, null, ("Health", "0")),
+                Game.Effect(21, null, Passive, AfterAttack, Allies, null, null, ("Health", "0")),
+                Game.Effect(22, null, Passive, AfterAttack, Enemies, null, null, ("Health", "0")),
+                Game.Effect(23, null, Passive, AfterAttack, Self, null, null, ("Energy", "Energy + 1")));
+            var player = Of<CharacterData>("Player");
+            var data = player.frameData.Copy();
+            weapon.UpdateData(data, player.builtinData, Normal);
+            player.ResolveTarget("Nobody");
+            weapon.UpdateData(data, player.builtinData, AfterAttack);
+            Assert.Equal((100f, 101f), ((float)data.Rows[0]["Health"], (float)data.Rows[0]["Energy"]));
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace Regret.Core
         {
             public Vector3 position;
             public Quaternion rotation;
-            public static FactoryParameters none = new FactoryParameters();
+            public static FactoryParameters none = new FactoryParameters { rotation = Quaternion.identity };
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Regret.Utility
                     ori.Columns.Add(col.ColumnName, col.DataType);
                 }
 
-                if (oth.Rows[row][col] != null)
+                if (!oth.Rows[row].IsNull(col))
                 {
                     ori.Rows[row][col.ColumnName] = oth.Rows[row][col];
                 }

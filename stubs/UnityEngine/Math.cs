@@ -55,9 +55,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
-        // A zero quaternion, such as a default one, counts as identity.
-        internal Quaternion Valid() => x == 0 && y == 0 && z == 0 && w == 0 ? identity : this;
-
         public static Quaternion Euler(float x, float y, float z) => Axis(y, 0, 1, 0) * Axis(x, 1, 0, 0) * Axis(z, 0, 0, 1);
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);

@@ -133,7 +133,7 @@ namespace UnityEngine
         public Transform parent { get; private set; }
 
         public Vector3 localPosition { get => local; set => local = value; }
-        public Quaternion localRotation { get => localTurn; set => localTurn = value.Valid(); }
+        public Quaternion localRotation { get => localTurn; set => localTurn = value; }
 
         public Vector3 position
         {
@@ -144,7 +144,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => parent == null ? localTurn : parent.rotation * localTurn;
-            set => localTurn = parent == null ? value.Valid() : Quaternion.Inverse(parent.rotation) * value.Valid();
+            set => localTurn = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
         // Keeps the world pose, as Unity's SetParent does by default.

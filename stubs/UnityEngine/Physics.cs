@@ -86,7 +86,7 @@ namespace UnityEngine
             return found;
         }
 
-        // One physics step: bodies fall and move, then new trigger contacts are reported to both sides.
+        // One physics step: bodies fall and move, then new and ended trigger contacts are reported to both sides.
         internal static void Simulate()
         {
             var dt = Time.fixedDeltaTime;
@@ -114,6 +114,12 @@ namespace UnityEngine
                     World.Send(a.gameObject, "OnTriggerEnter", b);
                     World.Send(b.gameObject, "OnTriggerEnter", a);
                 }
+            // A contact that ends while both colliders are still on is reported as left.
+            foreach (var (a, b) in touching.Where(p => !now.Contains(p) && p.Item1.enabled && p.Item2.enabled))
+            {
+                World.Send(a.gameObject, "OnTriggerExit", b);
+                World.Send(b.gameObject, "OnTriggerExit", a);
+            }
             touching = now;
         }
 

@@ -84,6 +84,8 @@ namespace Regret.Core.EffectManagement
                 return;
 
             var target = ResolveTarget(data, builtin, callTime);
+            if (target == null)
+                return;
 
             target.MergeRow(tempData, 0);
 
@@ -126,13 +128,13 @@ namespace Regret.Core.EffectManagement
             if (effectiveTarget == EffectiveTarget.Enemies)
             {
                 if (usage == Usage.Initiative)
-                    return CharacterData.Find((string)builtin.Rows[0]["Target"]).frameData;
+                    return CharacterData.Find(builtin.Rows[0]["Target"] as string)?.frameData;
 
                 if (callTime == CallTime.BeforeAttack || callTime == CallTime.AfterAttack)
-                    return CharacterData.Find((string)builtin.Rows[0]["Target"]).frameData;
+                    return CharacterData.Find(builtin.Rows[0]["Target"] as string)?.frameData;
 
                 if (callTime == CallTime.BeforeBeingAttacked || callTime == CallTime.AfterBeingAttacked)
-                    return CharacterData.Find((string)builtin.Rows[0]["Attacker"]).frameData;
+                    return CharacterData.Find(builtin.Rows[0]["Attacker"] as string)?.frameData;
             }
 
             return null;

@@ -28,7 +28,9 @@ namespace Regret.Core.ItemManagement
             get => handItem;
             set
             {
-                ChangeHandItemEvent?.Invoke(this.handItem, this.handItem = value);
+                var oldItem = this.handItem;
+                this.handItem = value;
+                ChangeHandItemEvent?.Invoke(oldItem, value);
             }
         }
 

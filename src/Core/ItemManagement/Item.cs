@@ -1,8 +1,9 @@
 /*
  * Base component for items in the world and in inventories. The id ties an instance to its
  * ItemManifest entry and is the only value OnSerialize saves. Entering a trigger records the
- * collider, and HandleUse turns that recorded contact into a target for the character's weapon
- * attack. Interact hands the item to the player's inventory while pickable is set.
+ * collider until it leaves, and HandleUse turns that recorded contact into a target for the
+ * character's weapon attack. Interact hands the item to the player's inventory while pickable is
+ * set.
  */
 using System;
 using Newtonsoft.Json.Linq;
@@ -52,6 +53,12 @@ namespace Regret.Core.ItemManagement
         public void OnTriggerEnter(Collider other)
         {
             this.other = other;
+        }
+
+        public void OnTriggerExit(Collider other)
+        {
+            if (this.other == other)
+                this.other = null;
         }
 
         protected string ResolveTarget(CharacterData data)

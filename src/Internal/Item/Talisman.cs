@@ -1,7 +1,8 @@
 /*
  * Item that carries a talisman effect and saves it as that effect's id under "talisman", restoring
  * it through TalismanManifest. Deserializing starts from the base Item, which returns the manifest
- * entry for the stored item id, so that entry must be a Talisman item or the as cast yields null.
+ * entry for the stored item id, and loads onto a copy of it, so that entry must be a Talisman item or
+ * GetComponent yields null.
  */
 using Newtonsoft.Json.Linq;
 using Regret.Core.Data;
@@ -28,7 +29,7 @@ namespace Regret.Internal.Item
 
         public override Core.ItemManagement.Item OnDeserialize(JObject serialized)
         {
-            var ret = base.OnDeserialize(serialized) as Talisman;
+            var ret = Instantiate(base.OnDeserialize(serialized).gameObject).GetComponent<Talisman>();
             ret.talisman = TalismanManifest.instance.Get(serialized.Value<uint>("talisman"));
             return ret;
         }

@@ -99,7 +99,7 @@ namespace Regret.Internal.Item
 
         public override Core.ItemManagement.Item OnDeserialize(JObject serialized)
         {
-            var ret = base.OnDeserialize(serialized) as Weapon;
+            var ret = Instantiate(base.OnDeserialize(serialized).gameObject).GetComponent<Weapon>();
             var slots = serialized.Value<JArray>("slots");
             List<Slot> tmp = new List<Slot>();
             foreach (JObject slot in slots)
