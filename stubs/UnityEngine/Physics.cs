@@ -114,8 +114,8 @@ namespace UnityEngine
                     World.Send(a.gameObject, "OnTriggerEnter", b);
                     World.Send(b.gameObject, "OnTriggerEnter", a);
                 }
-            // A contact that ends while both colliders are still on is reported as left.
-            foreach (var (a, b) in touching.Where(p => !now.Contains(p) && p.Item1.enabled && p.Item2.enabled))
+            // A contact that ends while both colliders are still on and in the live scene is reported as left.
+            foreach (var (a, b) in touching.Where(p => !now.Contains(p) && colliders.Contains(p.Item1) && colliders.Contains(p.Item2)))
             {
                 World.Send(a.gameObject, "OnTriggerExit", b);
                 World.Send(b.gameObject, "OnTriggerExit", a);
