@@ -56,8 +56,7 @@ namespace Regret.Core.Controller
 
         public static BasicController Find(string repr)
         {
-            var target = GameObject.Find(repr)?.GetComponent<BasicController>();
-            return target;
+            return GameObject.Find(repr)?.GetComponent<BasicController>();
         }
 
 

@@ -37,11 +37,10 @@ namespace Regret.Core.ItemManagement
 
         public virtual JObject OnSerialize()
         {
-            JObject json = new JObject
+            return new JObject
             {
                 { "id", id }
             };
-            return json;
         }
 
         public virtual Item OnDeserialize(JObject serialized)

@@ -85,12 +85,10 @@ namespace Regret.Internal.Item
             foreach (var slot in this.slots)
             {
                 // An empty slot writes a null talisman id.
-                JObject tmp = new JObject
+                slots.Add(new JObject
                 {
                     { "talisman", slot.talisman?.id }, { "interactAngle", slot.interactAngle }
-                };
-
-                slots.Add(tmp);
+                });
             }
 
             ret.Add("slots", slots);
