@@ -222,11 +222,11 @@ namespace Regret.Core.Controller
                 distance = Vector3.Distance(transform.position, info.point);
 
             if (distance == 10000)
-                t += Time.fixedDeltaTime;
+                fallTime += Time.fixedDeltaTime;
             else
-                t = 0f;
+                fallTime = 0f;
 
-            if (t > fallToDeathTime)
+            if (fallTime > fallToDeathTime)
                 characterData.Kill();
 
             m_Animator.SetFloat("GroundDistance", groundDistance = distance);
@@ -246,7 +246,7 @@ namespace Regret.Core.Controller
         }
 
 
-        float t = 0f;
+        float fallTime = 0f;
 
 
         void HandleAttack()

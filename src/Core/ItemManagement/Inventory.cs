@@ -157,14 +157,14 @@ namespace Regret.Core.ItemManagement
             }
         }
 
-        public bool Remove(Item tgr)
+        public bool Remove(Item item)
         {
-            if (items.Contains(tgr))
+            if (items.Contains(item))
             {
-                _Remove(tgr);
+                _Remove(item);
                 return true;
             }
-            if (HandItem == tgr)
+            if (HandItem == item)
             {
                 HandItem = null;
                 return true;
@@ -172,9 +172,9 @@ namespace Regret.Core.ItemManagement
             return false;
         }
 
-        private void _Remove(Item tgr)
+        private void _Remove(Item item)
         {
-            deleted.Enqueue(tgr);
+            deleted.Enqueue(item);
             return;
         }
 
